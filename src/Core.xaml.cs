@@ -61,6 +61,26 @@ namespace TUPTakenCore
 
         private TUPTakenCoreActivity coreActivity = null;
 
+        public Core()
+        {
+            InitializeComponent();
+
+            m_settingParams = new SettingParams();
+            m_settingParams.PropertyChanged += onSettingPropertyChanged;
+            this.DataContext = m_settingParams;
+
+            m_wnd4Ant = new NovelDrawingWnd();
+            m_ctrl4Ant = new NovelImageController(m_wnd4Ant);
+            m_wnd4Full = new NovelDrawingWnd();
+            m_ctrl4Full = new NovelImageController(m_wnd4Full);
+            m_wnd4Empty = new NovelDrawingWnd();
+            m_ctrl4Empty = new NovelImageController(m_wnd4Empty);
+            m_wnd4InjectionSite = new NovelDrawingWnd();
+            m_ctrl4InjectionSite = new NovelImageController(m_wnd4InjectionSite);
+
+            Init();
+        }
+
         private void Init()
         {
             m_dStdInjectionActivity = 0;
@@ -994,7 +1014,7 @@ namespace TUPTakenCore
             T[] pDst = new T[pSrc.Length];
 
             Mat dstMat = new Mat();
-            Mat srcMat = new Mat((int)inst.Height, (int)inst.Width, ePixelType4CV, pSrc);
+            Mat srcMat = Mat.FromPixelData((int)inst.Height, (int)inst.Width, ePixelType4CV, pSrc);
             // A 3×3 mean blur damps single-pixel count noise, so the threshold yields compact
             // regions rather than speckle.
             Cv2.Blur(srcMat, dstMat, new OpenCvSharp.Size(3, 3), null, BorderTypes.Default);
@@ -1067,7 +1087,7 @@ namespace TUPTakenCore
             HierarchyIndex[] hierarchyIndexs;
             OpenCvSharp.Point[][] contours;
 
-            Mat bufferMat = new Mat((int)inst.Height, (int)inst.Width, ePixelType4CV, buffer);
+            Mat bufferMat = Mat.FromPixelData((int)inst.Height, (int)inst.Width, ePixelType4CV, buffer);
             // FindContours takes an 8-bit single-channel image, so the 0/1 mask is converted to
             // CV_8UC1 first.
             bufferMat.ConvertTo(bufferMat, MatType.CV_8UC1);
@@ -1079,7 +1099,7 @@ namespace TUPTakenCore
             HierarchyIndex[] hierIndexOfAlter;
             OpenCvSharp.Point[][] contoursAlter;
 
-            Mat bufferMatAlter = new Mat((int)inst.Height, (int)inst.Width, ePixelType4CV, buffer2);
+            Mat bufferMatAlter = Mat.FromPixelData((int)inst.Height, (int)inst.Width, ePixelType4CV, buffer2);
             bufferMatAlter.ConvertTo(bufferMatAlter, MatType.CV_8UC1);
             Cv2.FindContours(bufferMatAlter, out contoursAlter, out hierIndexOfAlter, mode: RetrievalModes.External, method: ContourApproximationModes.ApproxSimple);
 

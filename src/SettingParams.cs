@@ -483,8 +483,8 @@ namespace TUPTakenCore
             }
         }
         /// <summary>
-        /// Counts per mCi-minute: 60 × counts / (duration × activity in mCi). For example, 2 min at
-        /// 5 mCi with 6000 counts gives 60×6000/10 = 36000. Products below 1e-6, zero included,
+        /// Counts per mCi-minute: 60 × counts / (duration in s × activity in mCi). For example,
+        /// 120 s at 5 mCi with 6000 counts gives 60×6000/600 = 600. Products below 1e-6, zero included,
         /// give 0 instead of a huge quotient. An unknown unit throws at the lookup.
         /// </summary>
         public void updateActivityCorrectionFactor()
