@@ -70,14 +70,22 @@ namespace NovelGeneralActivity
             m_bSuspended = true;
         }
 
+        /// <summary>
+        /// The next Run starts again from the first step.
+        /// </summary>
         public void Restart()
         {
-            RestartStep(0);
+            _currentProcessingStepIndex = 0;
         }
 
+        /// <summary>
+        /// Goes back to step nStep as it stands once it has run and waits: the next Run goes on
+        /// from the step after it. (The plug-in calls RestartStep(0) while its view step loads the
+        /// image, and when a later step fails so that the user can mend and go on.)
+        /// </summary>
         public void RestartStep(int nStep)
         {
-            _currentProcessingStepIndex = nStep;
+            _currentProcessingStepIndex = nStep + 1;
         }
 
         public virtual int OnCustomPanelCommand(string strCommandID, object value)

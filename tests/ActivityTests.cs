@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using NovelGeneralActivity;
 using NovelGeneralFactoryNS;
 using NovelImageObjectNS;
 using NovelProtocolInterface;
@@ -17,6 +18,23 @@ namespace TUPTakenCore.Tests
         public string Title { get; set; }
         public void Show(bool bShow) { }
         public void UpdatePanel(string updateContent) { Updates.Add(updateContent); }
+    }
+
+    /// <summary>
+    /// Adds a fourth step after the plug-in's three, to see whether the run reaches it.
+    /// </summary>
+    class ActivityWithProbeStep : TUPTakenCoreActivity
+    {
+        public List<int> StepsRun = new List<int>();
+        public ActivityWithProbeStep()
+        {
+            _activityProcessingStep.Add(new ActivityProcessingStep("probe"));
+        }
+        protected override int DataProcessingStep()
+        {
+            StepsRun.Add(_currentProcessingStepIndex);
+            return base.DataProcessingStep();
+        }
     }
 
     public class ActivityTests
@@ -77,6 +95,17 @@ namespace TUPTakenCore.Tests
 
             activity.Run();
             Assert.Equal(new[] { "AddRoi_Image" }, wrongData.Updates);
+        }
+
+        [Fact]
+        public void CalculationStepGoesOnWithoutWaiting()
+        {
+            var activity = new ActivityWithProbeStep() { ActivityDisplayWidget = new RecordingWidget() };
+            activity.Run();
+            activity.Run();
+            Assert.Equal(new[] { 0, 1 }, activity.StepsRun);
+            activity.Run();
+            Assert.Equal(new[] { 0, 1, 2, 3 }, activity.StepsRun);
         }
 
         [Fact]
