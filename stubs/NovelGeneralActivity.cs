@@ -43,7 +43,7 @@ namespace NovelGeneralActivity
 
         /// <summary>
         /// Runs the steps from the current one; a step that called Suspend ends the run, and the
-        /// next call goes on from the step after it, or from the one a Restart named.
+        /// next call goes on from the step after it, or from where Restart or RestartStep put it.
         /// </summary>
         public int Run()
         {

@@ -1,7 +1,6 @@
 // Stand-in for the host's image viewer, a renderer that is not rebuilt here: the drawing window
 // keeps the rectangle it is moved to and draws nothing; the controller keeps the tool and the
 // image it is given, and its annotation controller adds annotations to that image.
-using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using NovelAnnoModule;

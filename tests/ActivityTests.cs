@@ -66,7 +66,7 @@ namespace TUPTakenCore.Tests
             activity.Run();
             Assert.Equal(new[] { "Update_Image", "AddRoi_Image" }, widget.Updates);
 
-            // The calculation step does not wait, and there is no fourth step.
+            // There is no fourth step.
             activity.Run();
             activity.Run();
             Assert.Equal(new[] { "Update_Image", "AddRoi_Image", "Calcute_ThyroidUptake" }, widget.Updates);
