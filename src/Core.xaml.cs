@@ -505,8 +505,8 @@ namespace TUPTakenCore
 
                 tmpInfo = Utils2020.utils.getNuclideInfo(this.m_instFull);
                 // The dose stored in MBq is converted to mCi through the shared factor table, and
-                // the unit field is set to match.
-                this.m_settingParams.PreInjectionActivity = tmpInfo.dDoseInMbq * SettingParams.m_dictConversionFactors2Millicuries["MBq"];
+                // the unit field is set to match. An image that names no radionuclide gives 0.
+                this.m_settingParams.PreInjectionActivity = (tmpInfo?.dDoseInMbq ?? 0.0) * SettingParams.m_dictConversionFactors2Millicuries["MBq"];
                 this.m_settingParams.PreInjectionUnit = "mCi";
 
 
@@ -525,7 +525,7 @@ namespace TUPTakenCore
                 this.m_settingParams.PostInjectionTime = dtFrame.AddMilliseconds(dFrameDuration / 2);
 
                 tmpInfo = Utils2020.utils.getNuclideInfo(this.m_instEmpty);
-                this.m_settingParams.PostInjectionActivity = tmpInfo.dDoseInMbq * SettingParams.m_dictConversionFactors2Millicuries["MBq"];
+                this.m_settingParams.PostInjectionActivity = (tmpInfo?.dDoseInMbq ?? 0.0) * SettingParams.m_dictConversionFactors2Millicuries["MBq"];
                 this.m_settingParams.PostInjectionUnit = "mCi";
             }
             else
@@ -967,7 +967,7 @@ namespace TUPTakenCore
                 }
                 else if (16 == m_instAnt.GetBitsStored())
                 {
-                    result = autoGenROI<UInt16>(m_instAnt, MatType.CV_16SC1);
+                    result = autoGenROI<Int16>(m_instAnt, MatType.CV_16SC1);
                 }
                 else
                 {
@@ -1019,6 +1019,8 @@ namespace TUPTakenCore
             // regions rather than speckle.
             Cv2.Blur(srcMat, dstMat, new OpenCvSharp.Size(3, 3), null, BorderTypes.Default);
             bool success = dstMat.GetArray(out pDst);
+            srcMat.Dispose();
+            dstMat.Dispose();
             if(!success)
             {
                 return false;
@@ -1094,6 +1096,7 @@ namespace TUPTakenCore
             // External retrieval keeps only outer outlines, so holes inside a lobe do not turn
             // into separate ROIs.
             Cv2.FindContours(bufferMat, out contours, out hierarchyIndexs, mode: RetrievalModes.External, method: ContourApproximationModes.ApproxSimple);
+            bufferMat.Dispose();
 
 
             HierarchyIndex[] hierIndexOfAlter;
@@ -1102,6 +1105,13 @@ namespace TUPTakenCore
             Mat bufferMatAlter = Mat.FromPixelData((int)inst.Height, (int)inst.Width, ePixelType4CV, buffer2);
             bufferMatAlter.ConvertTo(bufferMatAlter, MatType.CV_8UC1);
             Cv2.FindContours(bufferMatAlter, out contoursAlter, out hierIndexOfAlter, mode: RetrievalModes.External, method: ContourApproximationModes.ApproxSimple);
+            bufferMatAlter.Dispose();
+
+            // A half with no pixel above the threshold has no contour and so no lobe to draw.
+            if (contours.Length == 0 || contoursAlter.Length == 0)
+            {
+                return false;
+            }
 
             #region Draw
             List<NovelAnnoObject> currentAnnoes = (m_ctrl4Ant as NovelImageController)?.GetCurrentImage()?.AnnoContainer?.AnnoObjects;
@@ -1259,12 +1269,13 @@ namespace TUPTakenCore
                 if (8 == m_instAnt.GetBitsStored())
                 {
                     // The thresholded foreground pixels of the companion lobe seed the background
-                    // search. A lobe that has not been collected yet gives an empty seed list.
-                    result = autoGenBkROI<sbyte>(m_instAnt, companionForeground.ThresholdedPoints.ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
+                    // search. A lobe that has not been collected yet, or has no pixel at the
+                    // threshold (ROIInfo hands back null for none), gives an empty seed list.
+                    result = autoGenBkROI<sbyte>(m_instAnt, (companionForeground.ThresholdedPoints ?? new ROIAssistWrapper.MyPoint[0]).ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
                 }
                 else if (16 == m_instAnt.GetBitsStored())
                 {
-                    result = autoGenBkROI<UInt16>(m_instAnt, companionForeground.ThresholdedPoints.ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
+                    result = autoGenBkROI<Int16>(m_instAnt, (companionForeground.ThresholdedPoints ?? new ROIAssistWrapper.MyPoint[0]).ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
                 }
                 else
                 {
@@ -1275,11 +1286,11 @@ namespace TUPTakenCore
             {
                 if (8 == m_instAnt.GetBitsStored())
                 {
-                    result = autoGenBkROI<byte>(m_instAnt, companionForeground.ThresholdedPoints.ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
+                    result = autoGenBkROI<byte>(m_instAnt, (companionForeground.ThresholdedPoints ?? new ROIAssistWrapper.MyPoint[0]).ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
                 }
                 else if (16 == m_instAnt.GetBitsStored())
                 {
-                    result = autoGenBkROI<UInt16>(m_instAnt, companionForeground.ThresholdedPoints.ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
+                    result = autoGenBkROI<UInt16>(m_instAnt, (companionForeground.ThresholdedPoints ?? new ROIAssistWrapper.MyPoint[0]).ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
                 }
                 else
                 {
@@ -1445,7 +1456,8 @@ namespace TUPTakenCore
         {
             bool exceptions = true;
 
-            if (m_instFull == null)
+            // The full-syringe image is needed unless the activity meter gives the dose.
+            if (m_instFull == null && !this.m_settingParams.UseActivityMeter)
             {
                 return false;
             }
