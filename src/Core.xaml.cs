@@ -1263,19 +1263,21 @@ namespace TUPTakenCore
                 return false;
             }
 
+            // The thresholded foreground pixels of the companion lobe seed the background search. A
+            // lobe that has not been collected yet, or has no pixel at the threshold (ROIInfo hands
+            // back null for none), gives an empty seed list.
+            ROIAssistWrapper.MyPoint[] seeds = companionForeground.ThresholdedPoints ?? new ROIAssistWrapper.MyPoint[0];
+
             //Get the pixel data
             if (m_instAnt.IsSigned())
             {
                 if (8 == m_instAnt.GetBitsStored())
                 {
-                    // The thresholded foreground pixels of the companion lobe seed the background
-                    // search. A lobe that has not been collected yet, or has no pixel at the
-                    // threshold (ROIInfo hands back null for none), gives an empty seed list.
-                    result = autoGenBkROI<sbyte>(m_instAnt, (companionForeground.ThresholdedPoints ?? new ROIAssistWrapper.MyPoint[0]).ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
+                    result = autoGenBkROI<sbyte>(m_instAnt, seeds.ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
                 }
                 else if (16 == m_instAnt.GetBitsStored())
                 {
-                    result = autoGenBkROI<Int16>(m_instAnt, (companionForeground.ThresholdedPoints ?? new ROIAssistWrapper.MyPoint[0]).ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
+                    result = autoGenBkROI<Int16>(m_instAnt, seeds.ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
                 }
                 else
                 {
@@ -1286,11 +1288,11 @@ namespace TUPTakenCore
             {
                 if (8 == m_instAnt.GetBitsStored())
                 {
-                    result = autoGenBkROI<byte>(m_instAnt, (companionForeground.ThresholdedPoints ?? new ROIAssistWrapper.MyPoint[0]).ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
+                    result = autoGenBkROI<byte>(m_instAnt, seeds.ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
                 }
                 else if (16 == m_instAnt.GetBitsStored())
                 {
-                    result = autoGenBkROI<UInt16>(m_instAnt, (companionForeground.ThresholdedPoints ?? new ROIAssistWrapper.MyPoint[0]).ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
+                    result = autoGenBkROI<UInt16>(m_instAnt, seeds.ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
                 }
                 else
                 {
