@@ -431,8 +431,6 @@ namespace TUPTakenCore
 
         private bool LoadImage(NovelInstance[] arrInstance)
         {
-            bool exceptions = true;
-
             Init();
             m_settingParams?.Init();
             (m_ctrl4Ant as NovelImageController)?.GetCurrentImage()?.AnnoContainer?.AnnoObjects.Clear();
@@ -555,13 +553,11 @@ namespace TUPTakenCore
             this.m_wnd4Empty?.InvalidateDrawingWnd();
             this.m_wnd4InjectionSite?.InvalidateDrawingWnd();
 
-            return exceptions;
+            return true;
         }
 
         private bool DrawRoi()
         {
-            bool exceptions = true;
-
             if (this.m_instAnt == null) return false;
 
             if(!IsManualRoiOK()) return false;
@@ -607,13 +603,11 @@ namespace TUPTakenCore
                 m_settingParams.UpdateBKROI = false;
             }
 
-            return exceptions;
+            return true;
         }
 
         private bool CalcuteWork()
         {
-            bool exceptions = true;
-
             List<ResultParams> lstResults = new List<ResultParams>();
 
             List<ResultParams> dataSource = this.calcedResults.ItemsSource as List<ResultParams>;
@@ -654,13 +648,11 @@ namespace TUPTakenCore
                 annoObj.IsLockedAnno = true;
             }
 
-            return exceptions;
+            return true;
         }
 
         private bool IsManualRoiOK()
         {
-            bool exceptions = true;
-
             var currentAnnoes = (this.m_ctrl4Ant as NovelImageController)?.GetCurrentImage()?.AnnoContainer?.AnnoObjects;
 
             if (this.m_settingParams.ManualROI)
@@ -754,7 +746,7 @@ namespace TUPTakenCore
                 }
             }
 
-            return exceptions;
+            return true;
         }
 
         private void onAccepted(object sender, RoutedEventArgs e) 
@@ -855,8 +847,6 @@ namespace TUPTakenCore
 
         private bool calcInjectionActivityBySyringeImage()
         {
-            bool exceptions = true;
-
             if (this.m_instAnt == null)
             {
                 return false;
@@ -877,12 +867,11 @@ namespace TUPTakenCore
             //Standard Activity
             this.m_dStdInjectionActivity = dSyringeActivity - dSyringImageActivity - dInjectionSitelActivity;
 
-            return exceptions;
+            return true;
         }
 
         private bool calcInjectionActivityByActivityMeter()
         {
-            bool exceptions = true;
             double dPreActivity = this.m_settingParams.PreInjectionActivity * SettingParams.m_dictConversionFactors2Millicuries[this.m_settingParams.PreInjectionUnit];
             double dAftrActivity = this.m_settingParams.PostInjectionActivity * SettingParams.m_dictConversionFactors2Millicuries[this.m_settingParams.PostInjectionUnit];
 
@@ -926,7 +915,7 @@ namespace TUPTakenCore
             this.m_dStdInjectionActivity = (dPreActivity * Math.Exp(0.693 * (startTp / dHalfLifeInMs)) - dAftrActivity)
                 * this.m_settingParams.ActivityCorrectionFactor * Math.Exp(0.693 * (stopTp / dHalfLifeInMs));
 
-            return exceptions;
+            return true;
         }
 
         private double getActivity(NovelInstance inst, DateTime refTp, double dHalfLifeInMs)
@@ -996,7 +985,6 @@ namespace TUPTakenCore
 
         private bool autoGenROI<T>(NovelInstance inst, MatType ePixelType4CV) where T : unmanaged
         {
-            bool result = true;
             // Each half-image window, and the one starting at 990, keeps a 2-pixel margin from the
             // image edge and a gap at the centre line. For a width of 128, the first window covers
             // x = 65..126 and the second x = 2..63.
@@ -1232,7 +1220,7 @@ namespace TUPTakenCore
             this.m_leftRoi.ControlPoints = contourPoints;
             this.collectPixelsInROI<T>(this.m_leftRoi);
             #endregion
-            return result;
+            return true;
         }
 
         private bool autoGenBKROI(ROIInfo companionForeground)
@@ -1305,8 +1293,6 @@ namespace TUPTakenCore
 
         private bool autoGenBkROI<T>(NovelInstance inst, List<ROIAssistWrapper.MyPoint> chosenPixelsInForeGroundROI, int nCoef, ref ROIInfo info2Update) where T : unmanaged
         {
-            bool result = true;
-
             int[] bkChosenPixels = null;
             List<System.Windows.Point[]> liBKContours = new List<System.Windows.Point[]>();
 
@@ -1343,7 +1329,7 @@ namespace TUPTakenCore
             info2Update.ControlPoints = liBKContours;
             this.collectPixelsInROI<T>(info2Update);
 
-            return result;
+            return true;
         }
 
 
@@ -1456,8 +1442,6 @@ namespace TUPTakenCore
 
         private bool updateUpTaken(List<ResultParams> results)
         {
-            bool exceptions = true;
-
             // The full-syringe image is needed unless the activity meter gives the dose.
             if (m_instFull == null && !this.m_settingParams.UseActivityMeter)
             {
@@ -1517,7 +1501,7 @@ namespace TUPTakenCore
 
             results.AddRange(uptaken);
 
-            return exceptions;
+            return true;
         }
 
         private void updateWeight(List<ResultParams> results)
