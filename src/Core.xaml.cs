@@ -988,18 +988,18 @@ namespace TUPTakenCore
             // Each half-image window, and the one starting at 990, keeps a 2-pixel margin from the
             // image edge and a gap at the centre line. For a width of 128, the first window covers
             // x = 65..126 and the second x = 2..63.
-            double leftXInWindow = (double)(inst.Width / 2 + 1);
-            double rightXInWindow = (double)(inst.Width - 2);
-            double topYInWindow = (double)2;
-            double bottomYInWindow = (double)(inst.Height - 2);
+            double leftXInWindow = inst.Width / 2 + 1;
+            double rightXInWindow = inst.Width - 2;
+            double topYInWindow = 2;
+            double bottomYInWindow = inst.Height - 2;
 
-            double leftXInWindowAlter = (double)(2);
-            double rightXInWindowAlter = (double)(inst.Width / 2 - 1);
-            double topYInWindowAlter = (double)2;
-            double bottomYInWindowAlter = (double)(inst.Height - 2);
+            double leftXInWindowAlter = 2;
+            double rightXInWindowAlter = inst.Width / 2 - 1;
+            double topYInWindowAlter = 2;
+            double bottomYInWindowAlter = inst.Height - 2;
 
             T[] pSrc = inst.GetPixelData<T>();
-            T[] pDst = new T[pSrc.Length];
+            T[] pDst;
 
             Mat dstMat = new Mat();
             Mat srcMat = Mat.FromPixelData((int)inst.Height, (int)inst.Width, ePixelType4CV, pSrc);
@@ -1017,7 +1017,7 @@ namespace TUPTakenCore
             // The threshold is a percentage of the blurred maximum. For example, a maximum of 400
             // and a slider value of 30 give 120, and only pixels strictly above it become
             // foreground.
-            double threhold = 0.01 * (double)Convert.ToDouble(pDst.Max()) * m_settingParams.Threshold4Slider;
+            double threhold = 0.01 * Convert.ToDouble(pDst.Max()) * m_settingParams.Threshold4Slider;
 
             List<ROIAssistWrapper.MyPoint> pointsInside = new List<ROIAssistWrapper.MyPoint>();
             List<ROIAssistWrapper.MyPoint> pointsInsideAlter = new List<ROIAssistWrapper.MyPoint>();
@@ -1141,8 +1141,8 @@ namespace TUPTakenCore
                 System.Windows.Point[] pts = new System.Windows.Point[contours[i].GetLength(0) + 1];
                 for (int j = 0; j < contours[i].GetLength(0); j++)
                 {
-                    pts[j].X = (double)contours[i][j].X;
-                    pts[j].Y = (double)contours[i][j].Y;
+                    pts[j].X = contours[i][j].X;
+                    pts[j].Y = contours[i][j].Y;
                 }
                 pts[contours[i].GetLength(0)].X = pts[0].X;
                 pts[contours[i].GetLength(0)].Y = pts[0].Y;
@@ -1182,8 +1182,8 @@ namespace TUPTakenCore
                 System.Windows.Point[] pts = new System.Windows.Point[contoursAlter[i].GetLength(0) + 1];
                 for (int j = 0; j < contoursAlter[i].GetLength(0); j++)
                 {
-                    pts[j].X = (double)contoursAlter[i][j].X;
-                    pts[j].Y = (double)contoursAlter[i][j].Y;
+                    pts[j].X = contoursAlter[i][j].X;
+                    pts[j].Y = contoursAlter[i][j].Y;
                 }
                 pts[contoursAlter[i].GetLength(0)].X = pts[0].X;
                 pts[contoursAlter[i].GetLength(0)].Y = pts[0].Y;
@@ -1599,7 +1599,7 @@ namespace TUPTakenCore
                     {
                         // Every image pixel is tested against each polygon, so the cost grows with
                         // width × height × number of annotations.
-                        if (anno.PtInAnno(new System.Windows.Point((double)i, (double)j)))
+                        if (anno.PtInAnno(new System.Windows.Point(i, j)))
                         {
                             ROIAssistWrapper.MyPoint pntPixel = new ROIAssistWrapper.MyPoint();
                             pntPixel.dX = i;
