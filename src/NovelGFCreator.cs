@@ -32,8 +32,7 @@ namespace TUPTakenCore
             switch (strClassName)
             {
             case "TUPTakenCoreActivity":
-                TUPTakenCoreActivity tmpTUPTakenCoreActivity = new TUPTakenCoreActivity();
-                objReturn = tmpTUPTakenCoreActivity;
+                objReturn = new TUPTakenCoreActivity();
                 break;
             }
             return objReturn;

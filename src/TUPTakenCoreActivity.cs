@@ -1,6 +1,5 @@
 using NovelGeneralActivity;
 using NovelImageObjectNS;
-using TUPTakenCore;
 using NovelUILib;
 using NovelProtocolInterface;
 namespace TUPTakenCore

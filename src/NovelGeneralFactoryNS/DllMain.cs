@@ -15,8 +15,7 @@ namespace NovelGeneralFactoryNS
         /// <returns></returns>
         public INovelGeneralCreator CreateGFCreator()
         {
-            NovelGFCreator creator = new NovelGFCreator();
-            return creator;
+            return new NovelGFCreator();
         }
     }
 }
