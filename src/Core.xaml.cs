@@ -384,7 +384,7 @@ namespace TUPTakenCore
 
             switch (updateContent)
             {
-                case "Update_Image":
+                case CoreActivityDefine.UpdateImage:
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         if (!LoadImage(coreActivity.Insts))
@@ -394,7 +394,7 @@ namespace TUPTakenCore
                     }), System.Windows.Threading.DispatcherPriority.Background);
                     break;
 
-                case "AddRoi_Image":
+                case CoreActivityDefine.AddRoiImage:
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         if (!this.DrawRoi())
@@ -408,7 +408,7 @@ namespace TUPTakenCore
                     }), System.Windows.Threading.DispatcherPriority.Background);
                     break;
 
-                case "Calcute_ThyroidUptake":
+                case CoreActivityDefine.CalculateWork:
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         if (!CalcuteWork())
@@ -843,7 +843,6 @@ namespace TUPTakenCore
             this.m_ctrl4Ant.LButtonTool = eMOUSETOOLTYPE.TOOLTYPE_NULL;
             (this.m_ctrl4Ant as NovelImageController).AnnoController.AnnoControllerEvent = null;
         }
-        #region write your codes on Core.cs
 
         private bool calcInjectionActivityBySyringeImage()
         {
@@ -1678,6 +1677,5 @@ namespace TUPTakenCore
                 currentAnnoes.Remove(a);
             }
         }
-        #endregion   
     }
 }

@@ -7,8 +7,7 @@ namespace TUPTakenCore
 	/// </summary>
 	public class CoreActivityDefine
     {
-        // Step 1
-        public const string StepName1 = "Step_ViewImage"; // 显示已有图像并调节参数
+        public const string ViewImage = "Step_ViewImage"; // 显示已有图像并调节参数
         public const string UpdateImage = "Update_Image";
         public const string AddRoiImage = "AddRoi_Image";
         public const string CalculateWork = "Calcute_ThyroidUptake";

@@ -22,7 +22,7 @@ namespace TUPTakenCore
             this.ActivityDisplayName = "甲状腺摄取处理";
             // The order here sets the step index that DataProcessingStep switches on: 0 view, 1
             // ROI, 2 calculation.
-            this._activityProcessingStep.Add(new ActivityProcessingStep(CoreActivityDefine.StepName1));
+            this._activityProcessingStep.Add(new ActivityProcessingStep(CoreActivityDefine.ViewImage));
             this._activityProcessingStep.Add(new ActivityProcessingStep(CoreActivityDefine.AddRoiImage));
             this._activityProcessingStep.Add(new ActivityProcessingStep(CoreActivityDefine.CalculateWork));
         }
