@@ -411,7 +411,7 @@ namespace TUPTakenCore
                 case CoreActivityDefine.CalculateWork:
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        if (!CalcuteWork())
+                        if (!CalculateWork())
                         {
                             coreActivity.RestartStep(1);
                         }
@@ -473,11 +473,11 @@ namespace TUPTakenCore
             }
 
             //injectedActivity
-            double dSyringCounts = Utils2020.utils.getCounts(this.m_instFull);
-            double dSyringImageCounts = Utils2020.utils.getCounts(this.m_instEmpty);
+            double dFullSyringeCounts = Utils2020.utils.getCounts(this.m_instFull);
+            double dEmptySyringeCounts = Utils2020.utils.getCounts(this.m_instEmpty);
             List<PreInjectCoutsInfo> preInjectionInfoes = new List<PreInjectCoutsInfo>() {
-                new PreInjectCoutsInfo("注射前/满注射器计数", dSyringCounts),
-                new PreInjectCoutsInfo("注射后/空注射器计数", dSyringImageCounts),
+                new PreInjectCoutsInfo("注射前/满注射器计数", dFullSyringeCounts),
+                new PreInjectCoutsInfo("注射后/空注射器计数", dEmptySyringeCounts),
                 new PreInjectCoutsInfo("肘前图像计数", Utils2020.utils.getCounts(this.m_instInjectionSite))
             };
 
@@ -496,10 +496,10 @@ namespace TUPTakenCore
             if (this.m_instFull != null)
             {
                 DateTime dtFrame = Utils2020.utils.getAcquisitionDateTime(this.m_instFull);
-                int dFrameDuration = Utils2020.utils.getActualFrameDuration(this.m_instFull);
-                // Measurement times are frame mid-points. dFrameDuration/2 is integer division, so
+                int nFrameDuration = Utils2020.utils.getActualFrameDuration(this.m_instFull);
+                // Measurement times are frame mid-points. nFrameDuration/2 is integer division, so
                 // an odd millisecond is dropped.
-                this.m_settingParams.PreInjectionTime = dtFrame.AddMilliseconds(dFrameDuration / 2);
+                this.m_settingParams.PreInjectionTime = dtFrame.AddMilliseconds(nFrameDuration / 2);
 
                 tmpInfo = Utils2020.utils.getNuclideInfo(this.m_instFull);
                 // The dose stored in MBq is converted to mCi through the shared factor table, and
@@ -509,7 +509,7 @@ namespace TUPTakenCore
 
 
                 // Integer division turns ms into whole seconds, so 1500 ms becomes 1.
-                this.m_settingParams.InjectionDuration = dFrameDuration / 1000;
+                this.m_settingParams.InjectionDuration = nFrameDuration / 1000;
                 this.m_settingParams.InjectorActivity = this.m_settingParams.PreInjectionActivity;
                 this.m_settingParams.InjectorActivityUnit = "mCi";
                 this.m_settingParams.SyringImageCounts = Utils2020.utils.getCounts(this.m_instFull);
@@ -519,8 +519,8 @@ namespace TUPTakenCore
             if (this.m_instEmpty != null)
             {
                 DateTime dtFrame = Utils2020.utils.getAcquisitionDateTime(this.m_instEmpty);
-                int dFrameDuration = Utils2020.utils.getActualFrameDuration(this.m_instEmpty);
-                this.m_settingParams.PostInjectionTime = dtFrame.AddMilliseconds(dFrameDuration / 2);
+                int nFrameDuration = Utils2020.utils.getActualFrameDuration(this.m_instEmpty);
+                this.m_settingParams.PostInjectionTime = dtFrame.AddMilliseconds(nFrameDuration / 2);
 
                 tmpInfo = Utils2020.utils.getNuclideInfo(this.m_instEmpty);
                 this.m_settingParams.PostInjectionActivity = (tmpInfo?.dDoseInMbq ?? 0.0) * SettingParams.m_dictConversionFactors2Millicuries["MBq"];
@@ -531,8 +531,8 @@ namespace TUPTakenCore
                 // Without an empty-syringe image, the post-injection time falls back to the
                 // anterior image mid-time with zero residual activity.
                 DateTime dtFrame = Utils2020.utils.getAcquisitionDateTime(this.m_instAnt);
-                int dFrameDuration = Utils2020.utils.getActualFrameDuration(this.m_instAnt);
-                this.m_settingParams.PostInjectionTime = dtFrame.AddMilliseconds(dFrameDuration / 2);
+                int nFrameDuration = Utils2020.utils.getActualFrameDuration(this.m_instAnt);
+                this.m_settingParams.PostInjectionTime = dtFrame.AddMilliseconds(nFrameDuration / 2);
                 this.m_settingParams.PostInjectionActivity = 0.0;
                 this.m_settingParams.PostInjectionUnit = "mCi";
             }
@@ -573,7 +573,7 @@ namespace TUPTakenCore
             if (m_settingParams.AutoBKROI && m_settingParams.UpdateBKROI)
             {
                 bool isRightRoiOk = false;
-                bool isRightBkRoiOk = false;
+                bool isLeftRoiOk = false;
                 List<NovelAnnoObject> curAnnoes = (m_ctrl4Ant as NovelImageController)?.GetCurrentImage()?.AnnoContainer?.AnnoObjects;
                 foreach (var annoObj in curAnnoes)
                 {
@@ -583,7 +583,7 @@ namespace TUPTakenCore
                     }
                     if ((annoObj.AnnoUserData as string) == this.m_leftRoi.Name)
                     {
-                        isRightBkRoiOk = true;
+                        isLeftRoiOk = true;
                     }
                 }
                 if (!isRightRoiOk)
@@ -591,7 +591,7 @@ namespace TUPTakenCore
                     MessageBox.Show("请先绘制右甲状腺ROI");
                     return false;
                 }
-                if (!isRightBkRoiOk)
+                if (!isLeftRoiOk)
                 {
                     MessageBox.Show("请先绘制左甲状腺ROI");
                     return false;
@@ -606,7 +606,7 @@ namespace TUPTakenCore
             return true;
         }
 
-        private bool CalcuteWork()
+        private bool CalculateWork()
         {
             List<ResultParams> lstResults = new List<ResultParams>();
 
@@ -858,13 +858,13 @@ namespace TUPTakenCore
             // differences used in the exponents.
             double dHalfLifeInMs = m_settingParams.HalfLife * Utils2020.Isotope.m_dictString2RationToMS[m_settingParams.HalfLifeUnit];
 
-            double dSyringeActivity = getActivity(this.m_instFull, refTime, dHalfLifeInMs);
-            double dSyringImageActivity = getActivity(this.m_instEmpty, refTime, dHalfLifeInMs);
+            double dFullSyringeActivity = getActivity(this.m_instFull, refTime, dHalfLifeInMs);
+            double dEmptySyringeActivity = getActivity(this.m_instEmpty, refTime, dHalfLifeInMs);
 
-            double dInjectionSitelActivity = getActivity(this.m_instInjectionSite, refTime, dHalfLifeInMs);
+            double dInjectionSiteActivity = getActivity(this.m_instInjectionSite, refTime, dHalfLifeInMs);
 
             //Standard Activity
-            this.m_dStdInjectionActivity = dSyringeActivity - dSyringImageActivity - dInjectionSitelActivity;
+            this.m_dStdInjectionActivity = dFullSyringeActivity - dEmptySyringeActivity - dInjectionSiteActivity;
 
             return true;
         }
@@ -872,10 +872,10 @@ namespace TUPTakenCore
         private bool calcInjectionActivityByActivityMeter()
         {
             double dPreActivity = this.m_settingParams.PreInjectionActivity * SettingParams.m_dictConversionFactors2Millicuries[this.m_settingParams.PreInjectionUnit];
-            double dAftrActivity = this.m_settingParams.PostInjectionActivity * SettingParams.m_dictConversionFactors2Millicuries[this.m_settingParams.PostInjectionUnit];
+            double dPostActivity = this.m_settingParams.PostInjectionActivity * SettingParams.m_dictConversionFactors2Millicuries[this.m_settingParams.PostInjectionUnit];
 
             // Rejects readings where nothing would be injected, before any decay maths runs.
-            if (dAftrActivity >= dPreActivity)
+            if (dPostActivity >= dPreActivity)
             {
                 MessageBox.Show("注射前活度须大于注射后活度");
                 return false;
@@ -911,7 +911,7 @@ namespace TUPTakenCore
             // negative t shrinks the value. Example with T½ = 6 h, 10 mCi before and 1 mCi one
             // hour later: 10·exp(-0.693/6) ≈ 8.91, and 8.91 − 1 = 7.91 mCi before the correction
             // factor and the shift to the image time.
-            this.m_dStdInjectionActivity = (dPreActivity * Math.Exp(0.693 * (startTp / dHalfLifeInMs)) - dAftrActivity)
+            this.m_dStdInjectionActivity = (dPreActivity * Math.Exp(0.693 * (startTp / dHalfLifeInMs)) - dPostActivity)
                 * this.m_settingParams.ActivityCorrectionFactor * Math.Exp(0.693 * (stopTp / dHalfLifeInMs));
 
             return true;
@@ -923,19 +923,19 @@ namespace TUPTakenCore
             // injection-site image simply subtracts nothing.
             if (inst == null) return 0;
 
-            double thick = Utils2020.utils.getActualFrameDuration(inst);
+            double dFrameDuration = Utils2020.utils.getActualFrameDuration(inst);
             DateTime tpAcquisition = Utils2020.utils.getAcquisitionDateTime(inst);
             // Each frame is dated at its mid-point so that every source is compared at the same
             // kind of instant as the anterior image.
-            tpAcquisition = tpAcquisition.AddMilliseconds(0.5 * thick);
+            tpAcquisition = tpAcquisition.AddMilliseconds(0.5 * dFrameDuration);
             double counts = Utils2020.utils.getCounts(inst);
             TimeSpan deltaTp = tpAcquisition.Subtract(refTp);
-            // Returns counts per minute corrected to refTp. counts/thick is counts per ms, and
+            // Returns counts per minute corrected to refTp. counts/dFrameDuration is counts per ms, and
             // ×60000 turns that into per minute. The factor exp(0.693·Δt/T½) is 2 when the frame
             // mid-point lies one half-life after refTp, and 0.5 when it lies one half-life before.
             // Example: 120000 counts over a 60000 ms frame give 120000 cpm, or 240000 once
             // corrected across one half-life.
-            return 60000 * counts / thick * Math.Exp(0.693 * deltaTp.TotalMilliseconds / dHalfLifeInMs);
+            return 60000 * counts / dFrameDuration * Math.Exp(0.693 * deltaTp.TotalMilliseconds / dHalfLifeInMs);
         }
 
         private bool autoGenROI()
@@ -1016,14 +1016,14 @@ namespace TUPTakenCore
             // The threshold is a percentage of the blurred maximum. For example, a maximum of 400
             // and a slider value of 30 give 120, and only pixels strictly above it become
             // foreground.
-            double threhold = 0.01 * Convert.ToDouble(pDst.Max()) * m_settingParams.Threshold4Slider;
+            double threshold = 0.01 * Convert.ToDouble(pDst.Max()) * m_settingParams.Threshold4Slider;
 
             List<ROIAssistWrapper.MyPoint> pointsInside = new List<ROIAssistWrapper.MyPoint>();
             List<ROIAssistWrapper.MyPoint> pointsInsideAlter = new List<ROIAssistWrapper.MyPoint>();
 
             T[] buffer = new T[pSrc.Length];
 
-            T[] buffer2 = new T[pSrc.Length];
+            T[] bufferAlter = new T[pSrc.Length];
 
             for (int y = 0; y < inst.Height; y++)
             {
@@ -1035,7 +1035,7 @@ namespace TUPTakenCore
                         pntTmpRight.dX = x;
                         pntTmpRight.dY = y;
 
-                        if (Convert.ToDouble(pDst[y * inst.Width + x]) > threhold)
+                        if (Convert.ToDouble(pDst[y * inst.Width + x]) > threshold)
                         {
                             // Convert.ChangeType lets the same generic code write the 0 or 1 mask
                             // value into any pixel type T.
@@ -1046,7 +1046,7 @@ namespace TUPTakenCore
                         {
                             buffer[y * inst.Width + x] = (T)Convert.ChangeType(0, typeof(T));
                         }
-                        buffer2[y * inst.Width + x] = (T)Convert.ChangeType(0, typeof(T));
+                        bufferAlter[y * inst.Width + x] = (T)Convert.ChangeType(0, typeof(T));
                     }
                     else if (x >= leftXInWindowAlter && x <= rightXInWindowAlter && y >= topYInWindowAlter && y <= bottomYInWindowAlter) //left side
                     {
@@ -1054,20 +1054,20 @@ namespace TUPTakenCore
                         pntTmpLeft.dX = x;
                         pntTmpLeft.dY = y;
 
-                        if (Convert.ToDouble(pDst[y * inst.Width + x]) > threhold)
+                        if (Convert.ToDouble(pDst[y * inst.Width + x]) > threshold)
                         {
-                            buffer2[y * inst.Width + x] = (T)Convert.ChangeType(1, typeof(T));
+                            bufferAlter[y * inst.Width + x] = (T)Convert.ChangeType(1, typeof(T));
                             pointsInsideAlter.Add(pntTmpLeft);
                         }
                         else
                         {
-                            buffer2[y * inst.Width + x] = (T)Convert.ChangeType(0, typeof(T));
+                            bufferAlter[y * inst.Width + x] = (T)Convert.ChangeType(0, typeof(T));
                         }
                         buffer[y * inst.Width + x] = (T)Convert.ChangeType(0, typeof(T));
                     }
                     else
                     {
-                        buffer2[y * inst.Width + x] = (T)Convert.ChangeType(0, typeof(T));
+                        bufferAlter[y * inst.Width + x] = (T)Convert.ChangeType(0, typeof(T));
                         buffer[y * inst.Width + x] = (T)Convert.ChangeType(0, typeof(T));
                     }
                 }
@@ -1089,7 +1089,7 @@ namespace TUPTakenCore
             HierarchyIndex[] hierIndexOfAlter;
             OpenCvSharp.Point[][] contoursAlter;
 
-            Mat bufferMatAlter = Mat.FromPixelData((int)inst.Height, (int)inst.Width, ePixelType4CV, buffer2);
+            Mat bufferMatAlter = Mat.FromPixelData((int)inst.Height, (int)inst.Width, ePixelType4CV, bufferAlter);
             bufferMatAlter.ConvertTo(bufferMatAlter, MatType.CV_8UC1);
             Cv2.FindContours(bufferMatAlter, out contoursAlter, out hierIndexOfAlter, mode: RetrievalModes.External, method: ContourApproximationModes.ApproxSimple);
             bufferMatAlter.Dispose();
@@ -1110,17 +1110,17 @@ namespace TUPTakenCore
             }
             else //annotated background ROI auto updates also
             {
-                List<NovelAnnoObject> bkAnnoes2Remove = new List<NovelAnnoObject>();
+                List<NovelAnnoObject> annoes2Remove = new List<NovelAnnoObject>();
                 foreach(var anno in currentAnnoes)
                 {
                     var annoUsrData = anno.AnnoUserData as string;
                     if(!annoUsrData.Contains("Background"))
                     {
-                        bkAnnoes2Remove.Add(anno);
+                        annoes2Remove.Add(anno);
                     }
                 }
 
-                foreach (var a in bkAnnoes2Remove)
+                foreach (var a in annoes2Remove)
                 {
                     currentAnnoes.Remove(a);
                 }
@@ -1131,8 +1131,8 @@ namespace TUPTakenCore
 
             var annoMgr = (m_ctrl4Ant as NovelImageController)?.AnnoController;
 
-            int maxCounts1 = 0;
-            int maxIndx1 = 0;
+            int maxCounts = 0;
+            int maxIndex = 0;
             for (int i = 0; i < contours.GetLength(0); i++)
             {
                 // One extra slot is allocated so that the polygon is closed by repeating the first
@@ -1155,14 +1155,14 @@ namespace TUPTakenCore
                 // The contour with the most points is taken as the main region, and its axes are
                 // the ones measured. Smaller contours are still drawn and counted as part of the
                 // ROI.
-                if (pts.Length > maxCounts1)
+                if (pts.Length > maxCounts)
                 {
-                    maxIndx1 = i;
-                    maxCounts1 = pts.Length;
+                    maxIndex = i;
+                    maxCounts = pts.Length;
                 }
             }
 
-            getAxes(contourPoints[maxIndx1], ref m_leftLongAxis, ref m_leftShortAxis);
+            getAxes(contourPoints[maxIndex], ref m_leftLongAxis, ref m_leftShortAxis);
 
             NovelAnnoObject annoLongAxisLeft = annoMgr?.AddAnnoObject(eAnnoType.TOOLTYPE_ANNO_LINE, new System.Windows.Point[] { this.m_leftLongAxis.From, this.m_leftLongAxis.To });
             currentAnnoes.Last().AnnoUserData = "Thyroid L LongAxis";
@@ -1174,8 +1174,8 @@ namespace TUPTakenCore
             annoLongAxisLeft.IsSelectedAnno = false;
             annoShortAxisLeft.IsSelectedAnno = false;
 
-            maxCounts1 = 0;
-            maxIndx1 = 0;
+            maxCounts = 0;
+            maxIndex = 0;
             for (int i = 0; i < contoursAlter.GetLength(0); i++)
             {
                 System.Windows.Point[] pts = new System.Windows.Point[contoursAlter[i].GetLength(0) + 1];
@@ -1192,14 +1192,14 @@ namespace TUPTakenCore
                 currentAnnoes.Last().AnnoUserData = "Thyroid R";
                 currentAnnoes.Last().AnnoColor = Colors.Red;
 
-                if (pts.Length > maxCounts1)
+                if (pts.Length > maxCounts)
                 {
-                    maxIndx1 = i;
-                    maxCounts1 = pts.Length;
+                    maxIndex = i;
+                    maxCounts = pts.Length;
                 }
             }
 
-            getAxes(contourPointsAlter[maxIndx1], ref m_rightLongAxis, ref m_rightShortAxis);
+            getAxes(contourPointsAlter[maxIndex], ref m_rightLongAxis, ref m_rightShortAxis);
 
             NovelAnnoObject annoLongAxisRight = annoMgr?.AddAnnoObject(eAnnoType.TOOLTYPE_ANNO_LINE, new System.Windows.Point[] {this.m_rightLongAxis.From, this.m_rightLongAxis.To });
             currentAnnoes.Last().AnnoUserData = "Thyroid R LongAxis";
@@ -1260,11 +1260,11 @@ namespace TUPTakenCore
             {
                 if (8 == m_instAnt.GetBitsStored())
                 {
-                    result = autoGenBkROI<sbyte>(m_instAnt, seeds.ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
+                    result = autoGenBKROI<sbyte>(m_instAnt, seeds.ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
                 }
                 else if (16 == m_instAnt.GetBitsStored())
                 {
-                    result = autoGenBkROI<Int16>(m_instAnt, seeds.ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
+                    result = autoGenBKROI<Int16>(m_instAnt, seeds.ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
                 }
                 else
                 {
@@ -1275,11 +1275,11 @@ namespace TUPTakenCore
             {
                 if (8 == m_instAnt.GetBitsStored())
                 {
-                    result = autoGenBkROI<byte>(m_instAnt, seeds.ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
+                    result = autoGenBKROI<byte>(m_instAnt, seeds.ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
                 }
                 else if (16 == m_instAnt.GetBitsStored())
                 {
-                    result = autoGenBkROI<UInt16>(m_instAnt, seeds.ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
+                    result = autoGenBKROI<UInt16>(m_instAnt, seeds.ToList<ROIAssistWrapper.MyPoint>(), leftRightCoefficient, ref info2Refine);
                 }
                 else
                 {
@@ -1290,7 +1290,7 @@ namespace TUPTakenCore
             return result;
         }
 
-        private bool autoGenBkROI<T>(NovelInstance inst, List<ROIAssistWrapper.MyPoint> chosenPixelsInForeGroundROI, int nCoef, ref ROIInfo info2Update) where T : unmanaged
+        private bool autoGenBKROI<T>(NovelInstance inst, List<ROIAssistWrapper.MyPoint> chosenPixelsInForeGroundROI, int nCoef, ref ROIInfo info2Update) where T : unmanaged
         {
             int[] bkChosenPixels = null;
             List<System.Windows.Point[]> liBKContours = new List<System.Windows.Point[]>();
@@ -1303,13 +1303,13 @@ namespace TUPTakenCore
             List<NovelAnnoObject> currentAnnoes = (m_ctrl4Ant as NovelImageController)?.GetCurrentImage()?.AnnoContainer?.AnnoObjects;
             // Any earlier background annotation with the same name is removed first, so each side
             // keeps only the contours generated now.
-            List<NovelAnnoObject> oldForeGroundRoies = new List<NovelAnnoObject>();
+            List<NovelAnnoObject> oldBkAnnoes = new List<NovelAnnoObject>();
             foreach (NovelAnnoObject annoIter in currentAnnoes)
             {
                 if ((annoIter.AnnoUserData as string) == info2Update.Name)
-                    oldForeGroundRoies.Add(annoIter);
+                    oldBkAnnoes.Add(annoIter);
             }
-            foreach (NovelAnnoObject annoIter in oldForeGroundRoies)
+            foreach (NovelAnnoObject annoIter in oldBkAnnoes)
             {
                 currentAnnoes.Remove(annoIter);
             }
@@ -1332,9 +1332,9 @@ namespace TUPTakenCore
         }
 
 
-        private void retrieveBKRoiInfo<T>(T[] pBuffer, NovelInstance inst, List<ROIAssistWrapper.MyPoint> chosenPixels, int nCoff, ref int[] bkChosenPixels, ref List<System.Windows.Point[]> liBKContours) where T:unmanaged
+        private void retrieveBKRoiInfo<T>(T[] pBuffer, NovelInstance inst, List<ROIAssistWrapper.MyPoint> chosenPixels, int nCoef, ref int[] bkChosenPixels, ref List<System.Windows.Point[]> liBKContours) where T:unmanaged
         {
-            // The offsets and biases along X are multiplied by nCoff (+1 for left, −1 for right)
+            // The offsets and biases along X are multiplied by nCoef (+1 for left, −1 for right)
             // so the background region is placed on the mirrored side for each lobe. The scales
             // arrive as percentages and are divided by 100, so 120 becomes 1.2.
             bool bSetFgImgInfo = ROIAssistWrapper.BackgroundROI.setForegroundInfo(
@@ -1343,11 +1343,11 @@ namespace TUPTakenCore
                 (int)inst.Height,
                 chosenPixels.ToArray(),
                 chosenPixels.Count,
-                nCoff * this.m_settingParams.BKOffsetX,
+                nCoef * this.m_settingParams.BKOffsetX,
                 this.m_settingParams.BKOffsetY,
                 this.m_settingParams.BKScaleH / 100.0,
                 this.m_settingParams.BKScaleW / 100.0,
-                nCoff * this.m_settingParams.BKBiasX,
+                nCoef * this.m_settingParams.BKBiasX,
                 this.m_settingParams.BKBiasY);
 
             if (bSetFgImgInfo)
@@ -1508,7 +1508,7 @@ namespace TUPTakenCore
             // The pixel count × row spacing × column spacing gives mm², and /100 converts it to
             // cm².
             double dLeftSquare = this.m_leftRoi.InternalPoints.Length * m_instAnt.PixelSpacing[0] * m_instAnt.PixelSpacing[1] / 100.0;
-            double dRighSquare = this.m_rightRoi.InternalPoints.Length * m_instAnt.PixelSpacing[0] * m_instAnt.PixelSpacing[1] / 100.0;
+            double dRightSquare = this.m_rightRoi.InternalPoints.Length * m_instAnt.PixelSpacing[0] * m_instAnt.PixelSpacing[1] / 100.0;
             // Axis lengths use only the first spacing value, with /10 converting mm to cm.
             double dLeftLongAxis = this.m_leftLongAxis.Length * m_instAnt.PixelSpacing[0] / 10.0;
             double dLeftShortAxis = this.m_leftShortAxis.Length * m_instAnt.PixelSpacing[0] / 10.0;
@@ -1517,7 +1517,7 @@ namespace TUPTakenCore
             // Ellipsoid volume π/6·L·S², taking the short axis as both minor diameters. Example: L
             // = 4 cm, S = 2 cm gives about 8.38 cm³.
             double dLeftVolume = Math.PI * 1.0 / 6 * dLeftLongAxis * dLeftShortAxis * dLeftShortAxis;
-            double dRightVolumn = Math.PI * 1.0 / 6 * dRightLongAxis * dRightShortAxis * dRightShortAxis;
+            double dRightVolume = Math.PI * 1.0 / 6 * dRightLongAxis * dRightShortAxis * dRightShortAxis;
 
             double dLeftWeight = 0.0, dRightWeight = 0.0;
 
@@ -1528,24 +1528,24 @@ namespace TUPTakenCore
             {
                 case "Allen":
                     dLeftWeight = 0.323 * dLeftSquare * dLeftLongAxis;
-                    dRightWeight = 0.323 * dRighSquare * dRightLongAxis;
+                    dRightWeight = 0.323 * dRightSquare * dRightLongAxis;
                     break;
                 case "Kezuka":
                     // Here a constant of 12 is subtracted from the product.
                     dLeftWeight = 0.28 * dLeftSquare * dLeftLongAxis - 12;
-                    dRightWeight = 0.28 * dRighSquare * dRightLongAxis - 12;
+                    dRightWeight = 0.28 * dRightSquare * dRightLongAxis - 12;
                     break;
                 case "Ohkubo":
                     dLeftWeight = 0.28 * dLeftSquare * dLeftLongAxis;
-                    dRightWeight = 0.28 * dRighSquare * dRightLongAxis;
+                    dRightWeight = 0.28 * dRightSquare * dRightLongAxis;
                     break;
             }
 
             List<ResultParams> weight = new List<ResultParams>() {
                 new ResultParams("叶片长轴(cm)", dLeftLongAxis, dRightLongAxis, dLeftLongAxis + dRightLongAxis),
                 new ResultParams("叶片短轴(cm)", dLeftShortAxis, dRightShortAxis, dLeftShortAxis + dRightShortAxis),
-                new ResultParams("甲状腺面积(cm²)", dLeftSquare, dRighSquare, dLeftSquare + dRighSquare),
-                new ResultParams("甲状腺体积(cm³)", dLeftVolume, dRightVolumn, dLeftVolume + dRightVolumn),
+                new ResultParams("甲状腺面积(cm²)", dLeftSquare, dRightSquare, dLeftSquare + dRightSquare),
+                new ResultParams("甲状腺体积(cm³)", dLeftVolume, dRightVolume, dLeftVolume + dRightVolume),
                 new ResultParams("甲状腺重量(g)", dLeftWeight, dRightWeight, dLeftWeight + dRightWeight)
             };
 

@@ -59,7 +59,7 @@ namespace TUPTakenCore
         private String m_strHalfLifeUnit = "分";
         
         private bool m_bCalcWeight = true;
-        private String m_strWeightCalcMedthod = "Allen";
+        private String m_strWeightCalcMethod = "Allen";
         private bool m_bCalcUpTaken = true;
 
         private bool m_bUseSyringeImage = false;
@@ -336,13 +336,13 @@ namespace TUPTakenCore
         {
             set
             {
-                m_strWeightCalcMedthod = value;
+                m_strWeightCalcMethod = value;
                 this.OnPropertyChanged("WeightCalcMethod");
                 m_bUpdateWeight = m_bCalcWeight;
             }
             get
             {
-                return m_strWeightCalcMedthod;
+                return m_strWeightCalcMethod;
             }
         }
 
