@@ -1018,9 +1018,6 @@ namespace TUPTakenCore
             // foreground.
             double threshold = 0.01 * Convert.ToDouble(pDst.Max()) * m_settingParams.Threshold4Slider;
 
-            List<ROIAssistWrapper.MyPoint> pointsInside = new List<ROIAssistWrapper.MyPoint>();
-            List<ROIAssistWrapper.MyPoint> pointsInsideAlter = new List<ROIAssistWrapper.MyPoint>();
-
             T[] buffer = new T[pSrc.Length];
 
             T[] bufferAlter = new T[pSrc.Length];
@@ -1031,16 +1028,11 @@ namespace TUPTakenCore
                 {
                     if (x >= leftXInWindow && x <= rightXInWindow && y >= topYInWindow && y <= bottomYInWindow) //right side
                     {
-                        ROIAssistWrapper.MyPoint pntTmpRight = new ROIAssistWrapper.MyPoint();
-                        pntTmpRight.dX = x;
-                        pntTmpRight.dY = y;
-
                         if (Convert.ToDouble(pDst[y * inst.Width + x]) > threshold)
                         {
                             // Convert.ChangeType lets the same generic code write the 0 or 1 mask
                             // value into any pixel type T.
                             buffer[y * inst.Width + x] = (T)Convert.ChangeType(1, typeof(T));
-                            pointsInside.Add(pntTmpRight);
                         }
                         else
                         {
@@ -1050,14 +1042,9 @@ namespace TUPTakenCore
                     }
                     else if (x >= leftXInWindowAlter && x <= rightXInWindowAlter && y >= topYInWindowAlter && y <= bottomYInWindowAlter) //left side
                     {
-                        ROIAssistWrapper.MyPoint pntTmpLeft = new ROIAssistWrapper.MyPoint();
-                        pntTmpLeft.dX = x;
-                        pntTmpLeft.dY = y;
-
                         if (Convert.ToDouble(pDst[y * inst.Width + x]) > threshold)
                         {
                             bufferAlter[y * inst.Width + x] = (T)Convert.ChangeType(1, typeof(T));
-                            pointsInsideAlter.Add(pntTmpLeft);
                         }
                         else
                         {
@@ -1400,31 +1387,10 @@ namespace TUPTakenCore
 
 
             ROIAssistWrapper.MyPoint[] pntPool = new ROIAssistWrapper.MyPoint[pts.Length];
-            double MaxX = 0.0;
-            // 4096 serves as the starting minimum, which assumes coordinates below that value.
-            double MinX = 4096;
-            double MaxY = 0.0;
-            double MinY = 4096;
             for(int k = 0; k < pts.Length; k++)
             {
                 pntPool[k].dX = pts[k].X;
                 pntPool[k].dY = pts[k].Y;
-                if (MaxX < pts[k].X)
-                {
-                    MaxX = pts[k].X;
-                }
-                if (MinX > pts[k].X)
-                {
-                    MinX = pts[k].X;
-                }
-                if (MaxY < pts[k].Y)
-                {
-                    MaxY = pts[k].Y;
-                }
-                if (MinY > pts[k].Y)
-                {
-                    MinY = pts[k].Y;
-                }
             }
 
             // The native searcher fills the endpoints of the long and short axes from the contour
