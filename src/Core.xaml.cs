@@ -984,7 +984,7 @@ namespace TUPTakenCore
 
         private bool autoGenROI<T>(NovelInstance inst, MatType ePixelType4CV) where T : unmanaged
         {
-            // Each half-image window, and the one starting at 990, keeps a 2-pixel margin from the
+            // Each half-image window, the first and the Alter one, keeps a 2-pixel margin from the
             // image edge and a gap at the centre line. For a width of 128, the first window covers
             // x = 65..126 and the second x = 2..63.
             double leftXInWindow = inst.Width / 2 + 1;
