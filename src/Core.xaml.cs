@@ -512,7 +512,7 @@ namespace TUPTakenCore
                 this.m_settingParams.InjectionDuration = nFrameDuration / 1000;
                 this.m_settingParams.InjectorActivity = this.m_settingParams.PreInjectionActivity;
                 this.m_settingParams.InjectorActivityUnit = "mCi";
-                this.m_settingParams.SyringImageCounts = Utils2020.utils.getCounts(this.m_instFull);
+                this.m_settingParams.SyringImageCounts = dFullSyringeCounts;
                 this.m_settingParams.updateActivityCorrectionFactor();
             }
 
